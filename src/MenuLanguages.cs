@@ -22,7 +22,8 @@ public class MenuLanguages : MonoBehaviour
 
     private Image imageComp;
 
-    private string baseURL = "https://audio-files.example/Kos/", url, lang;
+    public string baseURL = "https://audio-files.example/Kos/";
+    private string url, lang;
 
     /// <summary>
     /// There are 13 narration files, named 1.ogg to 13.ogg. counterDownloads is shared by the check

@@ -13,7 +13,7 @@ using System.Xml.Serialization;
 /// </summary>
 public class MenuLogin : MonoBehaviour
 {
-    private string loginURL = "https://licensing.example/api/licenses/voucher";
+    public string loginURL = "https://licensing.example/api/licenses/voucher";
     public InputField mailInput,
                         passwordInput,userInput;
     public GameObject dialogLogin,
