@@ -40,6 +40,7 @@ public class MenuLogin : MonoBehaviour
         }
 
         if(PlayerPrefs.HasKey("Username")){
+            userInput.text = PlayerPrefs.GetString("Username");
         }
 	}
 
