@@ -105,9 +105,7 @@ public class MenuHotSpot : MonoBehaviour
             sphereRender.GetComponent<MeshRenderer>().material = Resources.Load<Material>(texture);
         }
 
-        // The loop stops one short of the array end, so the last environment is never switched off
-        // here.
-        for (int j = 0; j < environments.Length-1; j++)
+        for (int j = 0; j < environments.Length; j++)
         {
             environments[j].SetActive(false);
         }
