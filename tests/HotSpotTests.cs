@@ -58,8 +58,8 @@ public class HotSpotTests : TourTest
     public void CloseUpPC_shows_the_new_viewpoint_with_a_fade_and_its_narration()
     {
         var hotSpot = Open(13, 1, 1);
-        hotSpot.mainCamera.GetComponent<FadeCamera>().fadeTime = 0.3f;
-        Thread.Sleep(400);
+        hotSpot.mainCamera.GetComponent<FadeCamera>().fadeTime = 0.5f;
+        Thread.Sleep(600);
         PlayerLoop.Frame();
         Assert.Empty(GUI.drawn);
         Do("closeUpPC 5");
