@@ -153,6 +153,7 @@ public class MenuHotSpot : MonoBehaviour
         {
             Debug.Log("path null");
         }
+        www.Dispose();
 
     }
 
@@ -247,7 +248,7 @@ public class MenuHotSpot : MonoBehaviour
         audio.Stop();
         this.audioButton.transform.GetChild(2).gameObject.SetActive(true);
 
-        this.audioButton.transform.GetChild(2).gameObject.SetActive(true);
+        this.mediaButton.transform.GetChild(2).gameObject.SetActive(true);
     }
     
     IEnumerator WaitAndLoadScene()

@@ -230,6 +230,7 @@ public class MenuLanguages : MonoBehaviour
                 }
             }
         }
+        www.Dispose();
     }
     
     public void continueLimited()
@@ -240,8 +241,9 @@ public class MenuLanguages : MonoBehaviour
 
     private void checkFiles()
     {
-        // The first missing file resets the count and hands over to downloadFromURL, which fetches
-        // every missing file.
+        // The count starts from 0; the first missing file resets it and hands over to
+        // downloadFromURL, which fetches every missing file.
+        counterDownloads = 0;
         for (int j = 1; j<= totalNumberDownloads; j++)
         {
             if (System.IO.File.Exists(Application.streamingAssetsPath + "/" + this.lang + "/" + j + ".ogg"))

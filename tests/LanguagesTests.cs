@@ -88,6 +88,10 @@ public class LanguagesTests : TourTest
         Do("checkLanguagesMap");
         Assert.Equal(13, Saved("EN"));
         Assert.Equal("2_Menu", PlayerLoop.scene);
+
+        var menu = Find<MenuLanguages>();
+        Do("checkLanguagesMap", "checkLanguage");
+        Assert.NotSame(menu, Find<MenuLanguages>());
     }
 
     [Fact]

@@ -19,7 +19,7 @@ namespace UnityEngine
     }
 
     /// <summary>Reads a file:// URL.</summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         readonly string url;
         readonly Task<byte[]> read;
@@ -33,12 +33,14 @@ namespace UnityEngine
         public float progress => read.IsCompleted ? 1 : 0;
 
         public AudioClip GetAudioClip() => new AudioClip { name = url };
+
+        public void Dispose() { }
     }
 }
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient client = new HttpClient();
         readonly HttpRequestMessage request;
@@ -61,6 +63,8 @@ namespace UnityEngine.Networking
             www.request.Content = new FormUrlEncodedContent(formData.fields);
             return www;
         }
+
+        public void Dispose() => request.Dispose();
 
         public void SetRequestHeader(string name, string value) => request.Headers.TryAddWithoutValidation(name, value);
 
