@@ -47,7 +47,7 @@ public class MenuLanguages : MonoBehaviour
         PlayerPrefs.SetString("Language", lang);
         PlayerPrefs.SetString("localization", lang);
 		LocalizationService.Instance.Localization = lang;
-        this.imageComp=(Image)rectComponent.GetComponent<Image>();
+        this.imageComp=rectComponent.GetComponent<Image>();
         imageComp.fillAmount = 0;
         progressLabel.GetComponent<Text>().text = "0%";
         this.continueButton.interactable= true;
@@ -60,7 +60,7 @@ public class MenuLanguages : MonoBehaviour
         this.lang = PlayerPrefs.GetString("localization");
 		LocalizationService.Instance.Localization = lang;
 
-        this.imageComp=(Image)rectComponent.GetComponent<Image>();
+        this.imageComp=rectComponent.GetComponent<Image>();
         imageComp.fillAmount = 0;
         progressLabel.GetComponent<Text>().text = "0%";
         this.url = this.baseURL + this.lang + "/";
@@ -177,8 +177,8 @@ public class MenuLanguages : MonoBehaviour
             {
                 Debug.Log("Progress: " + www.downloadProgress.ToString());
                 progressLabel.GetComponent<Text>().text = (www.downloadProgress * 100.0f).ToString() + "%";
-                this.imageComp=(Image)rectComponent.GetComponent<Image>();
-                imageComp.fillAmount = www.downloadProgress * 1f;
+                this.imageComp=rectComponent.GetComponent<Image>();
+                imageComp.fillAmount = www.downloadProgress;
 
             }
             else
@@ -190,7 +190,7 @@ public class MenuLanguages : MonoBehaviour
                 // about 0.38.
                 progressLabel.GetComponent<Text>().text = Mathf.RoundToInt((counterDownloads / (float)totalNumberDownloads) * 100) + "%";
                 
-                this.imageComp=(Image)rectComponent.GetComponent<Image>();
+                this.imageComp=rectComponent.GetComponent<Image>();
                 imageComp.fillAmount = (counterDownloads / (float)totalNumberDownloads);
 
                 UILocalization myText = this.downloadingDialog.transform.GetChild(0).GetChild(4).GetComponent<UILocalization>();
