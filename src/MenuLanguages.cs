@@ -193,26 +193,25 @@ public class MenuLanguages : MonoBehaviour
                 this.imageComp=rectComponent.GetComponent<Image>();
                 imageComp.fillAmount = (counterDownloads / (float)totalNumberDownloads);
 
-                UILocalization myText = this.downloadingDialog.transform.GetChild(0).GetChild(4).GetComponent<UILocalization>();
-                myText.Key="Loading";
+                UILocalization statusText = this.downloadingDialog.transform.GetChild(0).GetChild(4).GetComponent<UILocalization>();
+                statusText.Key="Loading";
 
-                int myInt = 0;
-                myInt = (int)(this.imageComp.fillAmount * 100);
+                int percent = (int)(this.imageComp.fillAmount * 100);
 
                 // The status text changes by share done: up to 12% shows Loading, up to 82% shows
                 // Downloading, and above that Wait.
-                if (myInt > 0 && myInt <= 12) {
-                    myText.Key="Loading";
+                if (percent > 0 && percent <= 12) {
+                    statusText.Key="Loading";
                     string lang = PlayerPrefs.GetString("localization");
                     LocalizationService.Instance.Localization = lang;
-                } else if(myInt > 12 && myInt <= 82)
+                } else if(percent > 12 && percent <= 82)
                 {
-                    myText.Key="Downloading";
+                    statusText.Key="Downloading";
                     string lang = PlayerPrefs.GetString("localization");
                     LocalizationService.Instance.Localization = lang;
-                }else if (myInt > 82 && myInt <= 100)
+                }else if (percent > 82 && percent <= 100)
                 {
-                    myText.Key="Wait";
+                    statusText.Key="Wait";
                     string lang = PlayerPrefs.GetString("localization");
                     LocalizationService.Instance.Localization = lang;
                 }
